@@ -51,4 +51,38 @@ public class AshbringerTests
         Assert.Contains("Iron Ashbringer = 60", lines);
         Assert.Contains("Guck = 25", lines);
     }
+
+    [Fact]
+    public void DefaultSettingsRegisterTheSwordAndItsRecipe()
+    {
+        var output = Run();
+        Assert.Contains("In m_items: 1", output);
+        Assert.Contains("Item: Corrupted Ashbringer (prefab Ashbringer)", output);
+        Assert.Contains("Recipe: crafted at piece_artisanstation, repaired at piece_artisanstation, station level 2, amount 1, enabled True", output);
+        Assert.Contains("Cost: Obsidian 20 (+5 per level)", output);
+        Assert.Contains("Cost: Iron 50 (+25 per level)", output);
+        Assert.Contains("Cost: Guck 25 (+10 per level)", output);
+        Assert.Contains("Cost: Ooze 10 (+5 per level)", output);
+        Assert.Contains("Damages: damage 0, blunt 0, slash 300, pierce 135, chop 0, pickaxe 0, fire 0, frost 0, lightning 0, poison 100, spirit 100", output);
+        Assert.Contains("Damages per level: damage 0, blunt 0, slash 25, pierce 25, chop 0, pickaxe 0, fire 0, frost 0, lightning 0, poison 50, spirit 25", output);
+        Assert.Contains("Tool tier: 5, attack force: 30, max quality: 10", output);
+        Assert.Contains("Hit effects: vfx_HitSparks, sfx_sword_hit, fx_hit_camshake; block effects: sfx_metal_blocked, vfx_blocked, fx_block_camshake; " +
+            "trigger effects: fx_hit_camshake; trail effects: sfx_sword_swing", output);
+        Assert.Contains("Secondary attack hit: blobaoe; terrain hit: blobaoe", output);
+        Assert.Contains("blobaoe: hits characters False, colour RGBA(0.000, 0.800, 0.000, 0.100)", output);
+        Assert.Contains("blob_aoe: hits characters True, colour RGBA(1.000, 0.000, 0.000, 1.000)", output);
+    }
+
+    [Fact]
+    public void EditedSettingsReachTheSword_EnableOffDisablesTheRecipe()
+    {
+        Run();
+        Edit("Enable = false", "Ooze = 40", "Fire Damage = 70", "Spirit Damage Per Level = 9", "Emission Color of AOE = 0000FFFF");
+        var output = Run();
+        Assert.Contains("station level 2, amount 1, enabled False", output);
+        Assert.Contains("Cost: Ooze 40 (+5 per level)", output);
+        Assert.Contains("fire 70,", output);
+        Assert.Contains("poison 50, spirit 9", output);
+        Assert.Contains("blobaoe: hits characters False, colour RGBA(0.000, 0.000, 1.000, 1.000)", output);
+    }
 }
