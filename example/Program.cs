@@ -1,4 +1,5 @@
-// The host's part: loads the plug-in as BepInEx does, starts the game and prints what a player sees of the sword.
+// The host's part: loads the plug-in as BepInEx does, starts the game, joins a server with each
+// .cfg file given as an argument, and prints what a player sees of the sword.
 using System.Reflection;
 using BepInEx.Bootstrap;
 using Jotunn.Managers;
@@ -7,6 +8,12 @@ using UnityEngine;
 Chainloader.LoadPlugin(Assembly.Load("Ashbringer"));
 new GameObject("_GameMain").AddComponent<ObjectDB>();
 PrintItem();
+foreach (var serverConfig in args)
+{
+    Console.WriteLine($"Joining a server with {serverConfig}");
+    SynchronizationManager.Instance.Synchronize(serverConfig);
+    PrintItem();
+}
 
 static void PrintItem()
 {

@@ -85,4 +85,23 @@ public class AshbringerTests
         Assert.Contains("poison 50, spirit 9", output);
         Assert.Contains("blobaoe: hits characters False, colour RGBA(0.000, 0.000, 1.000, 1.000)", output);
     }
+
+    [Fact]
+    public void InitialSyncAppliesServerDamagesAndAttackForce_LaterSyncOnlyLogs()
+    {
+        var server = Path.Combine(folder, "server.cfg");
+        File.WriteAllText(server, "[Ashbringer Sword]\nSlash Damage = 999\nSpirit Damage Per Level = 7\nAttack Force = 60\nTool Tier = 9\nObsidian Ashbringer = 100\n");
+        var later = Path.Combine(folder, "later.cfg");
+        File.WriteAllText(later, "[Ashbringer Sword]\nSlash Damage = 1\nAttack Force = 2\n");
+        var output = Run(server, later).Split("Joining a server with ");
+        Assert.Contains("Initial Config sync event received", output[1]);
+        Assert.Contains("In m_items: 1", output[1]);
+        Assert.Contains("slash 999,", output[1]);
+        Assert.Contains("poison 50, spirit 7", output[1]);
+        Assert.Contains("Tool tier: 5, attack force: 60,", output[1]);
+        Assert.Contains("Cost: Obsidian 20 (+5 per level)", output[1]);
+        Assert.Contains("Config sync event received", output[2]);
+        Assert.DoesNotContain("Initial", output[2]);
+        Assert.Equal(output[1].Split('\n').Skip(2), output[2].Split('\n').Skip(2));
+    }
 }
