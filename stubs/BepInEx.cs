@@ -43,7 +43,7 @@ namespace BepInEx.Bootstrap
 {
     public static class Chainloader
     {
-        public static readonly List<BaseUnityPlugin> Plugins = new List<BaseUnityPlugin>();
+        internal static readonly List<BaseUnityPlugin> Plugins = new List<BaseUnityPlugin>();
 
         // As the loader does: the class marked BepInPlugin goes on a new GameObject, which runs its Awake.
         public static BaseUnityPlugin LoadPlugin(Assembly assembly)

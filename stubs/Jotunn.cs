@@ -106,7 +106,6 @@ namespace Jotunn.Entities
             ItemDrop.m_itemData.m_shared.m_name = itemConfig.Name;
             Recipe = new Recipe
             {
-                name = "Recipe_" + itemPrefab.name,
                 m_item = ItemDrop,
                 m_amount = itemConfig.Amount,
                 m_enabled = itemConfig.Enabled,
