@@ -81,7 +81,7 @@ namespace BepInEx.Configuration
             var entry = new ConfigEntry<T>(section, key, defaultValue, configDescription);
             entry.SetSerializedValue(Read(section, key));
             Entries.Add(entry);
-            data[section][key] = entry.GetSerializedValue();
+            data[section][key] = ConfigEntryBase.Serialize(entry.Value);
             data[section].GetKeyData(key).Comments = new List<string>
             {
                 "# " + configDescription.Description,
@@ -100,8 +100,6 @@ namespace BepInEx.Configuration
         internal ConfigDescription Description;
 
         internal abstract void SetSerializedValue(string text);
-
-        internal abstract string GetSerializedValue();
 
         // Colours are saved as hex RRGGBBAA; other values in the invariant culture.
         internal static string Serialize(object value) => value is Color c
@@ -143,8 +141,6 @@ namespace BepInEx.Configuration
             try { Value = (T)Deserialize(text, typeof(T)); }
             catch (Exception) { Value = defaultValue; }
         }
-
-        internal override string GetSerializedValue() => Serialize(Value);
     }
 
     public class ConfigDescription
