@@ -450,15 +450,15 @@ namespace Ashbringer
                 // Secondary-attack damage still comes from the weapon's own attack.
                 blobaoeobj.GetComponent<Aoe>().m_hitCharacters = false;
 
-                // sharedMaterial is the asset the vanilla blob_aoe uses too, so setting red here
-                // changes every user of that material, not just the clone.
-                blobaoeobj.GetComponentInChildren<Renderer>().sharedMaterial.SetColor("_EmissionColor", Color.red);
-                blobaoeobj.GetComponentInChildren<Renderer>().sharedMaterial.SetColor("_Color", Color.red);
+                // Renderer.material gives the clone's renderer its own copy first, so the red
+                // does not reach the shared material that the vanilla blob_aoe uses too.
+                blobaoeobj.GetComponentInChildren<Renderer>().material.SetColor("_EmissionColor", Color.red);
+                blobaoeobj.GetComponentInChildren<Renderer>().material.SetColor("_Color", Color.red);
 
                 var color = EmissionColor.Value;
-                // Renderer.materials returns per-renderer instances, which separates this renderer
-                // from the red shared material. From then on the configured colour overrides the
-                // red on matching materials. Only the first renderer found is updated.
+                // Renderer.materials returns this renderer's own instances, the red one among
+                // them. The configured colour overrides the red on matching materials. Only the
+                // first renderer found is updated.
                 foreach (var material in blobaoeobj.GetComponentInChildren<Renderer>().materials.ToList())
                 {
                     var materialNamePrefix = "slime_green";

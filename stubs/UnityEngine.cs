@@ -77,6 +77,8 @@ namespace UnityEngine
             set => shared = new[] { value };
         }
 
+        public Material material => materials[0];
+
         // The first read gives this renderer its own copies of its materials, which
         // sharedMaterial returns from then on.
         public Material[] materials

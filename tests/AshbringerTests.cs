@@ -70,7 +70,7 @@ public class AshbringerTests
             "trigger effects: fx_hit_camshake; trail effects: sfx_sword_swing", output);
         Assert.Contains("Secondary attack hit: blobaoe; terrain hit: blobaoe", output);
         Assert.Contains("blobaoe: hits characters False, colour RGBA(0.000, 0.800, 0.000, 0.100)", output);
-        Assert.Contains("blob_aoe: hits characters True, colour RGBA(1.000, 0.000, 0.000, 1.000)", output);
+        Assert.Contains("blob_aoe: hits characters True, colour RGBA(0.000, 0.000, 0.000, 0.000)", output);
     }
 
     [Fact]
