@@ -118,8 +118,7 @@ namespace Ashbringer
         private void ConfigDeploy()
         {
             // Every entry is flagged IsAdminOnly, so on a server the values come from the server
-            // config. The recipe cost entries are only read when the item is built, though, so
-            // synced costs never replace the ones already used at load.
+            // config. serverconfig re-applies the synced recipe entries to the recipe built at load.
             AshbringerEnable = Config.Bind<bool>("Ashbringer Sword", "Enable", true,
                 new ConfigDescription("Ashbringer Sword Enable", null,
                     new ConfigurationManagerAttributes { IsAdminOnly = true }));
@@ -305,8 +304,7 @@ namespace Ashbringer
                         null,
                         new ConfigurationManagerAttributes { IsAdminOnly = true }
                     }));
-            // Tool tier is read only at load and is left out of serverconfig, so a tier coming
-            // from the server does not override the local value already applied.
+            // Tool tier is applied at load and re-applied from the server's value in serverconfig.
             tierAshbringer = Config.Bind<int>("Ashbringer Sword", "Tool Tier", 5,
                 new ConfigDescription("Tool Tier", new AcceptableValueRange<int>(0, 10),
                     new object[]
@@ -338,7 +336,7 @@ namespace Ashbringer
         {
             
 
-            // Server-synced damage values are re-applied here on the first sync after joining a
+            // Server-synced values are re-applied here on the first sync after joining a
             // server. Taking the prefab out of ObjectDB first and adding it back afterwards means
             // m_items holds one entry for it rather than two. This relies on LoadAshbringer having
             // run already: if ashbringer is still null, or its load failed, this throws.
@@ -366,10 +364,15 @@ namespace Ashbringer
             ashbringer.ItemDrop.m_itemData.m_shared.m_damagesPerLevel.m_lightning = lightningperAshbringer.Value;
             ashbringer.ItemDrop.m_itemData.m_shared.m_damagesPerLevel.m_poison = poisonperAshbringer.Value;
             ashbringer.ItemDrop.m_itemData.m_shared.m_damagesPerLevel.m_spirit = spiritperAshbringer.Value;
-            // Only damages, per-level damages and attack force are re-applied here. Tool tier, max
-            // quality and the effect lists keep the values set in LoadAshbringer, and recipe costs
-            // are not touched either.
+            // Damages, per-level damages, attack force, tool tier and the recipe's entries are
+            // re-applied here. Max quality and the effect lists keep the values set in LoadAshbringer.
             ashbringer.ItemDrop.m_itemData.m_shared.m_attackForce = attackforceAshbringer.Value;
+            ashbringer.ItemDrop.m_itemData.m_shared.m_toolTier = tierAshbringer.Value;
+            ashbringer.Recipe.Recipe.m_enabled = AshbringerEnable.Value;
+            ashbringer.Recipe.Recipe.m_resources[0].m_amount = ObsidianAshbringer.Value;
+            ashbringer.Recipe.Recipe.m_resources[1].m_amount = IronAshbringer.Value;
+            ashbringer.Recipe.Recipe.m_resources[2].m_amount = IceFreezeGland.Value;
+            ashbringer.Recipe.Recipe.m_resources[3].m_amount = DragonTear.Value;
 
 
 
@@ -481,8 +484,8 @@ namespace Ashbringer
 
 
                 // The true flag fixes references on the bundle prefab, resolving its mock vanilla
-                // assets. Recipe costs are read from config right here, so later changes to the
-                // cost entries do not reach this recipe.
+                // assets. Recipe costs are read from config right here; only serverconfig
+                // changes them later.
                 ashbringer = new CustomItem(ashbringerfab, true, new ItemConfig
                 {
                     Amount = 1,

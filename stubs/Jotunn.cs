@@ -96,7 +96,7 @@ namespace Jotunn.Entities
     {
         public GameObject ItemPrefab { get; }
         public ItemDrop ItemDrop { get; }
-        public Recipe Recipe { get; }
+        public CustomRecipe Recipe { get; }
 
         // Station and item names are resolved to the game's prefabs.
         public CustomItem(GameObject itemPrefab, bool fixReference, ItemConfig itemConfig)
@@ -104,7 +104,7 @@ namespace Jotunn.Entities
             ItemPrefab = itemPrefab;
             ItemDrop = itemPrefab.GetComponent<ItemDrop>();
             ItemDrop.m_itemData.m_shared.m_name = itemConfig.Name;
-            Recipe = new Recipe
+            Recipe = new CustomRecipe(new Recipe
             {
                 m_item = ItemDrop,
                 m_amount = itemConfig.Amount,
@@ -118,8 +118,15 @@ namespace Jotunn.Entities
                     m_amount = requirement.Amount,
                     m_amountPerLevel = requirement.AmountPerLevel,
                 }).ToArray(),
-            };
+            });
         }
+    }
+
+    public class CustomRecipe
+    {
+        public Recipe Recipe { get; }
+
+        public CustomRecipe(Recipe recipe) { Recipe = recipe; }
     }
 }
 
@@ -161,7 +168,7 @@ namespace Jotunn.Managers
         public void AddItem(CustomItem customItem)
         {
             ObjectDB.instance.m_items.Add(customItem.ItemPrefab);
-            ObjectDB.instance.m_recipes.Add(customItem.Recipe);
+            ObjectDB.instance.m_recipes.Add(customItem.Recipe.Recipe);
         }
     }
 

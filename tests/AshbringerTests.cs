@@ -87,7 +87,7 @@ public class AshbringerTests
     }
 
     [Fact]
-    public void InitialSyncAppliesServerDamagesAndAttackForce_LaterSyncOnlyLogs()
+    public void InitialSyncAppliesServerValues_LaterSyncOnlyLogs()
     {
         var server = Path.Combine(folder, "server.cfg");
         File.WriteAllText(server, "[Ashbringer Sword]\nSlash Damage = 999\nSpirit Damage Per Level = 7\nAttack Force = 60\nTool Tier = 9\nObsidian Ashbringer = 100\n");
@@ -98,8 +98,8 @@ public class AshbringerTests
         Assert.Contains("In m_items: 1", output[1]);
         Assert.Contains("slash 999,", output[1]);
         Assert.Contains("poison 50, spirit 7", output[1]);
-        Assert.Contains("Tool tier: 5, attack force: 60,", output[1]);
-        Assert.Contains("Cost: Obsidian 20 (+5 per level)", output[1]);
+        Assert.Contains("Tool tier: 9, attack force: 60,", output[1]);
+        Assert.Contains("Cost: Obsidian 100 (+5 per level)", output[1]);
         Assert.Contains("Config sync event received", output[2]);
         Assert.DoesNotContain("Initial", output[2]);
         Assert.Equal(output[1].Split('\n').Skip(2), output[2].Split('\n').Skip(2));
