@@ -32,7 +32,7 @@ namespace Ashbringer
         private GameObject ashbringerfab;
         private CustomItem ashbringer;
 
-        private AssetBundle ashrbginerpackage;
+        private AssetBundle ashbringerBundle;
 
         public ConfigEntry<bool> AshbringerEnable { get; private set; }
 
@@ -46,7 +46,7 @@ namespace Ashbringer
 
         private ConfigEntry<int> damageAshbringer;
         private ConfigEntry<int> bluntAshbringer;
-        private ConfigEntry<int> slashvalAshbringer;
+        private ConfigEntry<int> slashAshbringer;
         private ConfigEntry<int> pierceAshbringer;
         private ConfigEntry<int> chopAshbringer;
         private ConfigEntry<int> pickaxeAshbringer;
@@ -112,7 +112,7 @@ namespace Ashbringer
 
         private void assetLoad()
         {
-            ashrbginerpackage = AssetUtils.LoadAssetBundleFromResources("ashbringer", typeof(Ashbringer).Assembly);
+            ashbringerBundle = AssetUtils.LoadAssetBundleFromResources("ashbringer", typeof(Ashbringer).Assembly);
         }
 
         private void ConfigDeploy()
@@ -159,7 +159,7 @@ namespace Ashbringer
                         null,
                         new ConfigurationManagerAttributes { IsAdminOnly = true }
                     }));
-            this.slashvalAshbringer = Config.Bind<int>("Ashbringer Sword", "Slash Damage", 300,
+            this.slashAshbringer = Config.Bind<int>("Ashbringer Sword", "Slash Damage", 300,
                 new ConfigDescription("Slash Damage", new AcceptableValueRange<int>(0, 99999),
                     new object[]
                     {
@@ -343,7 +343,7 @@ namespace Ashbringer
             ObjectDB.instance.m_items.Remove(ashbringer.ItemPrefab);
             ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_damage = damageAshbringer.Value;
             ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_blunt = bluntAshbringer.Value;
-            ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_slash = slashvalAshbringer.Value;
+            ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_slash = slashAshbringer.Value;
             ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_pierce = pierceAshbringer.Value;
             ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_chop = chopAshbringer.Value;
             ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_pickaxe = pickaxeAshbringer.Value;
@@ -397,7 +397,7 @@ namespace Ashbringer
                 var effecthitcamshake = Jotunn.Managers.PrefabManager.Cache.GetPrefab<GameObject>("fx_hit_camshake");
 
 
-                var effectblockeSFX = Jotunn.Managers.PrefabManager.Cache.GetPrefab<GameObject>("sfx_metal_blocked");
+                var effectblockedSFX = Jotunn.Managers.PrefabManager.Cache.GetPrefab<GameObject>("sfx_metal_blocked");
                 var effectblockedvfx = Jotunn.Managers.PrefabManager.Cache.GetPrefab<GameObject>("vfx_blocked");
                 var trailfxobj = Jotunn.Managers.PrefabManager.Cache.GetPrefab<GameObject>("sfx_sword_swing");
 
@@ -422,17 +422,17 @@ namespace Ashbringer
 
                 var effectdataArrayblocked = new[]
                 {
-                    new EffectList.EffectData { m_prefab = effectblockeSFX},
+                    new EffectList.EffectData { m_prefab = effectblockedSFX},
                     new EffectList.EffectData { m_prefab = effectblockedvfx, m_enabled = true },
                     new EffectList.EffectData { m_prefab = blockedcamshake, m_enabled = true }
                 };
                 effectblocked = new EffectList() { m_effectPrefabs = effectdataArrayblocked };
 
-                var triggerdataArrayblocked = new[]
+                var triggerdataArray = new[]
                 {
                     new EffectList.EffectData { m_prefab = effecthitcamshake, m_enabled = true }
                 };
-                trigger = new EffectList() { m_effectPrefabs = triggerdataArrayblocked };
+                trigger = new EffectList() { m_effectPrefabs = triggerdataArray };
                 var trailfxArray = new[]
                 {
                     new EffectList.EffectData { m_prefab = trailfxobj, m_enabled = true }
@@ -480,7 +480,7 @@ namespace Ashbringer
                 PrefabManager.Instance.AddPrefab(blobaoeobj);
 
                 // Create and add a custom item
-                ashbringerfab = ashrbginerpackage.LoadAsset<GameObject>(PluginName);
+                ashbringerfab = ashbringerBundle.LoadAsset<GameObject>(PluginName);
 
 
                 // The true flag fixes references on the bundle prefab, resolving its mock vanilla
@@ -507,7 +507,7 @@ namespace Ashbringer
                 ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_damage = damageAshbringer.Value;
                 ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_blunt = bluntAshbringer.Value;
                 ashbringer.ItemDrop.m_itemData.m_shared.m_toolTier = tierAshbringer.Value;
-                ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_slash = slashvalAshbringer.Value;
+                ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_slash = slashAshbringer.Value;
                 ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_pierce = pierceAshbringer.Value;
                 ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_chop = chopAshbringer.Value;
                 ashbringer.ItemDrop.m_itemData.m_shared.m_damages.m_pickaxe = pickaxeAshbringer.Value;
