@@ -40,9 +40,9 @@ namespace Ashbringer
 
         public ConfigEntry<int> IronAshbringer { get; private set; }
 
-        public ConfigEntry<int> IceFreezeGland { get; private set; }
+        public ConfigEntry<int> GuckAshbringer { get; private set; }
 
-        public ConfigEntry<int> DragonTear { get; private set; }
+        public ConfigEntry<int> OozeAshbringer { get; private set; }
 
         private ConfigEntry<int> damageAshbringer;
         private ConfigEntry<int> bluntAshbringer;
@@ -133,13 +133,11 @@ namespace Ashbringer
                 new ConfigDescription("Cost Of Iron For Ashbringer", new AcceptableValueRange<int>(5, 250),
                     new ConfigurationManagerAttributes { IsAdminOnly = true }));
 
-            // IceFreezeGland is bound to the "Guck" entry and DragonTear to "Ooze". The property
-            // names do not match the items they set the cost of.
-            IceFreezeGland = Config.Bind<int>("Ashbringer Sword", "Guck", 25,
+            GuckAshbringer = Config.Bind<int>("Ashbringer Sword", "Guck", 25,
                 new ConfigDescription("Guck Cost", new AcceptableValueRange<int>(5, 250),
                     new ConfigurationManagerAttributes { IsAdminOnly = true }));
 
-            DragonTear = Config.Bind<int>("Ashbringer Sword", "Ooze", 10,
+            OozeAshbringer = Config.Bind<int>("Ashbringer Sword", "Ooze", 10,
                 new ConfigDescription("Ooze Cost", new AcceptableValueRange<int>(5, 250),
                     new ConfigurationManagerAttributes { IsAdminOnly = true }));
 
@@ -371,8 +369,8 @@ namespace Ashbringer
             ashbringer.Recipe.Recipe.m_enabled = AshbringerEnable.Value;
             ashbringer.Recipe.Recipe.m_resources[0].m_amount = ObsidianAshbringer.Value;
             ashbringer.Recipe.Recipe.m_resources[1].m_amount = IronAshbringer.Value;
-            ashbringer.Recipe.Recipe.m_resources[2].m_amount = IceFreezeGland.Value;
-            ashbringer.Recipe.Recipe.m_resources[3].m_amount = DragonTear.Value;
+            ashbringer.Recipe.Recipe.m_resources[2].m_amount = GuckAshbringer.Value;
+            ashbringer.Recipe.Recipe.m_resources[3].m_amount = OozeAshbringer.Value;
 
 
 
@@ -498,8 +496,8 @@ namespace Ashbringer
                     {
                         new RequirementConfig { Item = "Obsidian", Amount = ObsidianAshbringer.Value, AmountPerLevel = 5 },
                         new RequirementConfig { Item = "Iron", Amount = IronAshbringer.Value, AmountPerLevel = 25 },
-                        new RequirementConfig { Item = "Guck", Amount = IceFreezeGland.Value, AmountPerLevel = 10}, 
-                        new RequirementConfig { Item = "Ooze", Amount = DragonTear.Value, AmountPerLevel = 5 },
+                        new RequirementConfig { Item = "Guck", Amount = GuckAshbringer.Value, AmountPerLevel = 10}, 
+                        new RequirementConfig { Item = "Ooze", Amount = OozeAshbringer.Value, AmountPerLevel = 5 },
                     }
                 });
 
