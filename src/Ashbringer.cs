@@ -8,7 +8,6 @@ using Jotunn.Managers;
 using Jotunn.Utils;
 using UnityEngine;
 using Jotunn.Extensions;
-using static Attack;
 using Logger = Jotunn.Logger;
 using BepInEx.Configuration;
 
